@@ -1,0 +1,414 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Windows.Forms;
+using System.Collections.Specialized;
+
+namespace FTPMakerClient
+{
+    /// <summary>
+    /// Class to read configuration on the files produced by FTP Maker Standard
+    /// </summary>
+    public class ConfigValues
+    {
+        /// <summary>
+        /// Both files are looked up by these relative names in the working directory. The XML file
+        /// wins when both exist.
+        /// </summary>
+        const string FTPUPLOADER_XML = "ftpuploader.xml";
+        const string FTPUPLOADER_INI = "ftpuploader.ini";
+        string user, password, server, directory;
+        bool zipBefore, passiveMode, showAddress, deleteAfter;
+        string customPrefix;
+        bool registered;
+        System.Globalization.CultureInfo invariantCulture;
+        private string[] excludedFiles;
+        private string[] excludedFolders;
+        private string[] deleteAfterFiles;
+        private string configurationFile;
+
+        const string EXCLUDED_FILES_PREFIX = "excl_files_";
+        const string EXCLUDED_FOLDERS_PREFIX = "excl_folder_";
+        const string DELETE_AFTER_PREFIX = "delete_after_";
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public ConfigValues(string configurationFile)
+        {
+            this.configurationFile = configurationFile;
+        }
+
+        /// <summary>
+        /// Builds the same key collection that ReadFromXml builds. Returns an empty collection when
+        /// the INI file is missing. Lines without '=' are skipped.
+        /// </summary>
+        private NameValueCollection IniToXml()
+        {
+            NameValueCollection col = new NameValueCollection();
+            if (!File.Exists(FTPUPLOADER_INI))
+            {
+                return col;
+            }
+            // Read from INI file
+            StreamReader a = new StreamReader(FTPUPLOADER_INI, true);
+            string l;
+            string[] ls;
+            int idx;
+            // read file
+            while ((l = a.ReadLine()) != null)
+            {
+                idx = l.IndexOf('=');
+                if (idx != -1)
+                {                    
+                    // cut after 6 to get the prop name exactly
+                    string propertyName = l.Substring(0, 6);
+                    // Everything after the first '=' is the value, untrimmed. Only the separate
+                    // fields are trimmed later, in ReadValues.
+                    string propValue = l.Substring(idx + 1);
+
+                    if (propertyName.StartsWith(EXCLUDED_FILES_PREFIX, StringComparison.OrdinalIgnoreCase))
+                    {
+                        ls = l.Split('=');
+                        ls[0] = ls[0].ToLower();
+                        col[ls[0]] = propValue;
+                        continue;
+                    }
+
+                    if (propertyName.StartsWith(EXCLUDED_FOLDERS_PREFIX, StringComparison.OrdinalIgnoreCase))
+                    {
+                        ls = l.Split('=');
+                        ls[0] = ls[0].ToLower();
+                        col[ls[0]] = propValue;
+                        continue;
+                    }
+
+                    if (propertyName.StartsWith(DELETE_AFTER_PREFIX, StringComparison.OrdinalIgnoreCase))
+                    {
+                        ls = l.Split('=');
+                        ls[0] = ls[0].ToLower();
+                        col[ls[0]] = propValue;
+                        continue;
+                    }
+
+                    ls = l.Split('=');
+                    ls[0] = ls[0].ToLower();
+                    // The key is the text before the first '=', lower-cased, so "FTP_SERV=host" is
+                    // stored under "ftp_serv". A repeated key keeps its last value.
+                    col[ls[0]] = propValue;
+                }
+            }
+            a.Close();
+            return col;
+        }
+
+        /// <summary>
+        /// Resets the connection fields, flags and lists first. Returns true whenever the XML file
+        /// exists, even with no keys, but for the INI file only when at least one key was read.
+        /// </summary>
+        public bool ReadValues()
+        {
+            bool result = false;
+            // Initialize
+            server = user = password = directory = null;
+            zipBefore = passiveMode = showAddress = false;
+            deleteAfter = false;
+
+            excludedFiles = null;
+            excludedFolders = null;
+            deleteAfterFiles = null;
+
+            NameValueCollection col;
+            if (File.Exists(FTPUPLOADER_XML))
+            {
+                col = ReadFromXml(FTPUPLOADER_XML);
+                result = true;
+            }
+            else
+            {
+                col = IniToXml();
+                if (col != null && col.Count > 0)
+                {
+                    result = true;
+                }
+            }
+
+            if (col != null)
+            {
+                #region ftp access parameters
+
+                // A missing key leaves the field null. A present value is trimmed.
+                user = (string)col["ftp_user"];
+                if (user != null)
+                {
+                    user = user.Trim();
+                }
+
+                password = (string)col["ftp_pwd"];
+                if (password != null)
+                {
+                    password = password.Trim();
+                }
+
+                server
+                    = (string)col["ftp_serv"];
+                if (server != null)
+                {
+                    server = server.Trim();
+                }
+
+                directory = (string)col["ftp_dir"];
+                if (directory != null)
+                {
+                    directory = directory.Trim();
+                }
+                #endregion
+
+               
+                // Numeric text is compared with the value of always_1. Any other text is parsed as
+                // a zipMode name, and an unknown name throws out of ReadValues.
+                String zipValue = (string)(col["compress"]);
+                try
+                {
+                    zipBefore = int.Parse(zipValue) == (int)zipMode.always_1;
+                }
+                catch (FormatException)
+                {
+                    zipBefore = ((zipMode)Enum.Parse(typeof(zipMode), zipValue) == zipMode.always);
+                }
+
+
+                // True only for the exact text "1". "true", " 1" or a missing key all read as
+                // false.
+                passiveMode = (string)(col["pasmode"]) == "1";
+                showAddress = (string)(col["showaddr"]) == "1";
+                customPrefix = (string)col["prefix"];
+                registered = ((string)(col["registr"]) == "1");
+                deleteAfter = (string)(col["delafter"]) == "1";
+
+                // invariant culture
+                invariantCulture = System.Globalization.CultureInfo.InvariantCulture;
+
+                // For example, excl_files_0 = "*.tmp;*.bak" gives two entries.
+                excludedFiles = ReadExcludedValues(col, "excl_files_");
+                excludedFolders = ReadExcludedValues(col, "excl_folder_");
+                deleteAfterFiles = ReadExcludedValues(col, "delete_after_");
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// readExcludedValues
+        /// </summary>
+        /// <returns></returns>
+        private string[] ReadExcludedValues(NameValueCollection col, string propertyPrefix)
+        {
+            // Reads only the key prefix + "0" and returns null when it is absent. The value is
+            // trimmed as a whole and split on ';', so "a;b;" gives "a", "b" and "".
+            string[] ret = null;
+
+            int occurency = 0;
+            while (true)
+            {
+                String excludedFilesKey = propertyPrefix + occurency.ToString();
+                string excludedStuff = (string)col[excludedFilesKey];
+                if (excludedStuff == null)
+                {
+                    break;
+                }
+                else
+                {
+                    excludedStuff = excludedStuff.Trim();
+                    if (excludedStuff.Contains(";"))
+                    {
+                        ret = excludedStuff.Split(';');
+                    }
+                    else
+                    {
+                        ret = new string[1];
+                        ret[0] = excludedStuff;
+                    }
+                    break;
+                }
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Read Xml so as to retrieve the content
+        /// </summary>
+        private NameValueCollection ReadFromXml(String configXML)
+        {
+            // The name comes from a "key" element. The value comes from the next node carrying a
+            // "value" attribute, never from the key element itself.
+            System.Text.Encoding utfEncoding = System.Text.Encoding.UTF8;
+            XmlTextReader r = new XmlTextReader(configXML);
+            // Keeps external DTDs and entities from being fetched while reading.
+            r.XmlResolver = null;
+            r.WhitespaceHandling = WhitespaceHandling.All;
+            NameValueCollection col = new NameValueCollection();
+            string nodeName = null;
+            string nodeValue = null;
+            while (r.Read())
+            {
+                if (r.NodeType == XmlNodeType.Element
+                    && String.Equals(r.Name, "key", StringComparison.OrdinalIgnoreCase))
+                {
+                    if (r.GetAttribute("name") != null)
+                    {
+                        nodeName = r.GetAttribute("name");
+                    }
+                }
+                else if (r.GetAttribute("value") != null)
+                {
+                    nodeValue = r.GetAttribute("value");
+                    // Unlike the INI indexer, Add keeps duplicates, and col[name] then returns
+                    // them joined by commas.
+                    col.Add(nodeName, nodeValue);
+                }
+            }
+            return col;
+        }
+
+
+        #region Properties
+
+        /// <summary>
+        /// Username
+        /// </summary>
+        public string User
+        {
+            get { return user; }
+        }
+
+        /// <summary>
+        /// Password
+        /// </summary>
+        public string Password
+        {
+            get { return password; }
+        }
+
+        /// <summary>
+        /// Server URI
+        /// </summary>
+        public string Server
+        {
+            get { return server; }
+        }
+
+        /// <summary>
+        /// Directory to be opened after connection
+        /// </summary>
+        public string Directory
+        {
+            get { return directory; }
+        }
+
+        /// <summary>
+        /// Zip files before uploading
+        /// </summary>
+        public bool ZipBefore
+        {
+            get { return zipBefore; }
+        }
+
+        /// <summary>
+        /// Enter FTP passive mode
+        /// </summary>
+        public bool PassiveMode
+        {
+            get { return passiveMode; }
+        }
+
+        /// <summary>
+        /// Show FTP address in the main form
+        /// </summary>
+        public bool ShowAddress
+        {
+            get { return showAddress; }
+        }
+
+        /// <summary>
+        /// Delete source files after uploading
+        /// </summary>
+        public bool DeleteAfter
+        {
+            get { return deleteAfter; }
+        }
+
+        public string CustomPrefix
+        {
+            get { return customPrefix; }
+        }
+
+        public override string ToString()
+        {
+            string ret = "User=" + user + "\n" +
+                "Password=" + password + "\n" +
+                "Server=" + server + "\n" +
+                "Directory=" + directory + "\n" +
+                "ZipBefore=" + zipBefore + " " + (zipBefore ? 1 : 0) + " \n" +
+                "CustomPrefix=" + (string)CustomPrefix + "\n" +
+                "PassiveMode=" + passiveMode + "\n" +
+                "ShowAddress=" + showAddress + "\n" +
+                "Registered=" + registered + "\n" +
+                "DeleteAfter=" + deleteAfter + "\n" +
+                "FtpDestination=" + FtpDestination + "\n";
+
+            string[] ea = excludedFiles;
+            if (ea != null)
+            {
+                foreach (string e in ea)
+                {
+                    ret += "ExcludedFile=" + e + "\n";
+                }
+            }
+            ea = excludedFolders;
+            if (ea != null)
+            {
+                foreach (string e in ea)
+                {
+                    ret += "ExcludedFolder=" + e + "\n";
+                }
+            }
+
+            ea = deleteAfterFiles;
+            if (ea != null)
+            {
+                foreach (string e in ea)
+                {
+                    ret += "DeleteAfterFile=" + e + "\n";
+                }
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Whether the copy-of-FTP-Maker is registered or not
+        /// </summary>
+        public bool Registered
+        {
+            get { return registered; }
+        }
+
+        /// <summary>
+        /// Computes the ftp path used as a destination folder for the uploaded files.
+        /// </summary>
+        public string FtpDestination
+        {
+            get
+            {
+                string ret = "ftp://" + server;
+                if (directory != null)
+                {
+                    ret += "/" + directory;
+                }
+                return ret;
+            }
+
+        }
+
+        #endregion
+    }
+}
