@@ -9,7 +9,7 @@ namespace FTPMakerClient
     /// <summary>
     /// Class to read configuration on the files produced by FTP Maker Standard
     /// </summary>
-    public class ConfigValues
+    public partial class ConfigValues
     {
         /// <summary>
         /// Both files are looked up by these relative names in the working directory. The XML file
@@ -30,14 +30,6 @@ namespace FTPMakerClient
         const string EXCLUDED_FILES_PREFIX = "excl_files_";
         const string EXCLUDED_FOLDERS_PREFIX = "excl_folder_";
         const string DELETE_AFTER_PREFIX = "delete_after_";
-
-        /// <summary>
-        /// Constructor.
-        /// </summary>
-        public ConfigValues(string configurationFile)
-        {
-            this.configurationFile = configurationFile;
-        }
 
         /// <summary>
         /// Builds the same key collection that ReadFromXml builds. Returns an empty collection when
@@ -105,6 +97,7 @@ namespace FTPMakerClient
         /// <summary>
         /// Resets the connection fields, flags and lists first. Returns true whenever the XML file
         /// exists, even with no keys, but for the INI file only when at least one key was read.
+        /// Without either, the encrypted file decides.
         /// </summary>
         public bool ReadValues()
         {
@@ -131,6 +124,12 @@ namespace FTPMakerClient
                 {
                     result = true;
                 }
+            }
+
+            if (!result)
+            {
+                // Neither file gave settings: the encrypted file is the last source.
+                return ReadEncryptedValues();
             }
 
             if (col != null)
@@ -411,4 +410,9 @@ namespace FTPMakerClient
 
         #endregion
     }
+
+    /// <summary>
+    /// Values of the compress setting that zip before uploading.
+    /// </summary>
+    internal enum zipMode { always_1 = 1, always = 1 };
 }

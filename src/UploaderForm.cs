@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using FtpLib;
 using System.IO;
-using SolidArchive.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using System.Threading;
 using System.Globalization;
 using System.Collections.Generic;
