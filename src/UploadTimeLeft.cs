@@ -31,6 +31,8 @@ namespace FTPMakerClient {
 		int SecondsRemaining {
 			get {
 				int seconds;
+				bytesSentUpToNow += BytesSentInTheLastIteration;
+				lastBytesRemaining = bytesRemaining;
 				try {
 					seconds = (int)(bytesRemaining / BytesPerIteration);
 				} catch (ArithmeticException) {
@@ -41,8 +43,6 @@ namespace FTPMakerClient {
 					seconds = 1;
 				}
 
-				bytesSentUpToNow += BytesSentInTheLastIteration;
-				lastBytesRemaining = bytesRemaining;
 				iteration++;
 
 				return seconds;
