@@ -99,6 +99,8 @@ namespace FTPMakerClient {
             // 
             // timer
             // 
+            this.timer.Enabled = true;
+            this.timer.Interval = 5000;
             this.timer.Tick += new System.EventHandler(this.timer_Tick);
             // 
             // About
