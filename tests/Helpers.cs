@@ -217,6 +217,11 @@ namespace FTPMakerClient.Tests
             timer.Start();
             typeof(UploaderForm).Assembly.EntryPoint.Invoke(null, new object[] { new[] { argument } });
             timer.Dispose();
+            // A window whose program ended without closing it, as Application.Exit leaves it here.
+            foreach (Form left in Application.OpenForms.OfType<UploaderForm>().ToArray())
+            {
+                left.Dispose();
+            }
             if (failure != null)
             {
                 throw failure;
