@@ -23,10 +23,12 @@ namespace FTPMakerClient.Tests
         }
 
         /// <summary>
-        /// Encrypts as the Encryptor stand-in's top comment says.
+        /// Reads settings from a new working folder's fcv.dat, encrypted as the Encryptor stand-in's
+        /// top comment says; argument is what the program is started with.
         /// </summary>
-        static void Encrypt(string xml)
+        static ConfigValues ReadEncrypted(string xml, string argument)
         {
+            Work.Folder();
             using (Aes aes = Aes.Create())
             {
                 aes.Key = Enumerable.Range(0, 32).Select(i => Convert.ToByte(
@@ -35,6 +37,9 @@ namespace FTPMakerClient.Tests
                 byte[] data = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
                 File.WriteAllBytes("fcv.dat", aes.IV.Concat(data).ToArray());
             }
+            ConfigValues values = new ConfigValues(argument);
+            Assert.True(values.ReadValues());
+            return values;
         }
 
         [Fact]
@@ -48,12 +53,8 @@ namespace FTPMakerClient.Tests
                 xml += "<key name='" + pair[0] + "'><value value='" + pair[1] + "'/></key>";
             }
             Assert.Equal(expected, Read("ftpuploader.xml", xml + "</s>", "ftpuploader.ini", "ftp_serv=other\ncompress=0").ToString());
-            Work.Folder();
-            Encrypt("<c><server>h:21</server><user>u</user><password>p</password><directory>d</directory>"
-                + "<zip>true</zip><passive>true</passive><showaddress>true</showaddress><customprefix>x_</customprefix></c>");
-            ConfigValues encrypted = new ConfigValues("fcv.dat");
-            Assert.True(encrypted.ReadValues());
-            Assert.Equal(expected, encrypted.ToString());
+            Assert.Equal(expected, ReadEncrypted("<c><server>h:21</server><user>u</user><password>p</password><directory>d</directory>"
+                + "<zip>true</zip><passive>true</passive><showaddress>true</showaddress><customprefix>x_</customprefix></c>", "fcv.dat").ToString());
         }
 
         [Fact]
@@ -116,10 +117,7 @@ namespace FTPMakerClient.Tests
             Assert.True(values.ShowAddress);
             Assert.Null(values.Directory);
             Assert.Equal("ftp://h", values.FtpDestination);
-            Work.Folder();
-            Encrypt("<c><server>h</server><directory>d</directory><passive>1</passive><showaddress>True</showaddress></c>");
-            values = new ConfigValues(null);
-            Assert.True(values.ReadValues());
+            values = ReadEncrypted("<c><server>h</server><directory>d</directory><passive>1</passive><showaddress>True</showaddress></c>", null);
             Assert.False(values.PassiveMode);
             Assert.True(values.ShowAddress);
             Assert.Equal("ftp://h/d", values.FtpDestination);
