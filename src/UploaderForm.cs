@@ -66,6 +66,11 @@ namespace FTPMakerClient
         /// the first upload starts.
         /// </summary>
         private UploadTimeLeft utl;
+        /// <summary>
+        /// True from the start of a drop or pick until its uploads end. The DoEvents calls made
+        /// while zipping and uploading can deliver another drop, which is then ignored.
+        /// </summary>
+        private bool uploading;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -434,16 +439,28 @@ namespace FTPMakerClient
         /// </summary>
         private void UploadFilesAndDirs(string[] filesAndDirs)
         {
-            // Both callers pass a non-empty array: the drop handler checks the count, and the
-            // dialog returns at least one name on OK.
-            string firstFile = filesAndDirs.GetValue(0).ToString();
-            string initialDir = Path.GetDirectoryName(firstFile);
+            if (uploading)
+            {
+                return;
+            }
+            uploading = true;
+            try
+            {
+                // Both callers pass a non-empty array: the drop handler checks the count, and the
+                // dialog returns at least one name on OK.
+                string firstFile = filesAndDirs.GetValue(0).ToString();
+                string initialDir = Path.GetDirectoryName(firstFile);
 
-            List<string> filesToUpload = PrepareForUploading(filesAndDirs, initialDir);
-            DoUploading(filesToUpload.ToArray(), initialDir);
+                List<string> filesToUpload = PrepareForUploading(filesAndDirs, initialDir);
+                DoUploading(filesToUpload.ToArray(), initialDir);
 
-            // clean everything
-            CleanZipFiles();
+                // clean everything
+                CleanZipFiles();
+            }
+            finally
+            {
+                uploading = false;
+            }
         }
 
         /// <summary>

@@ -41,12 +41,21 @@ namespace FTPMakerClient.Tests
         public void DroppedFilesGoUpIntoTheFtpFolder()
         {
             string work = Settings();
-            string a = Work.File(work, "a.txt", 1000), b = Work.File(work, "b.bin", 70000);
+            string a = Work.File(work, "a.txt", 1000), b = Work.File(work, "b.bin", 70000), c = Work.File(work, "c.txt", 10);
             using (Ui ui = new Ui())
             {
+                // A drop that arrives while files are going up is ignored.
+                ui.OnStatus = status =>
+                {
+                    if (status.StartsWith("Uploading b.bin... ("))
+                    {
+                        ui.Drop(c);
+                    }
+                };
                 ui.Drop(a, b);
                 Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(server.Uploaded("a.txt")));
                 Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(server.Uploaded("b.bin")));
+                Assert.False(File.Exists(server.Uploaded("c.txt")));
                 Assert.Contains("Uploading b.bin... (100%)", ui.Statuses);
                 Assert.Single(ui.Statuses, "Disconnetting...");
                 Assert.Equal("Done", ui.Statuses.Last());
