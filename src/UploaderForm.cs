@@ -911,7 +911,8 @@ namespace FTPMakerClient
         /// </summary>
         /// <param name="files">Files to be zipped</param>
         /// <param name="initialDir">The absolute directory of the files.</param>
-        /// <returns>The full-qualified name of the resulting .zip file.</returns>
+        /// <returns>The full-qualified name of the resulting .zip file, or null when zipping
+        /// failed.</returns>
         private string ZipFiles(string[] files, string initialDir)
         {
             // Reached only from the ZipBefore branch, so GetDirectoryZipName always returns the
@@ -932,13 +933,13 @@ namespace FTPMakerClient
             ret = Path.Combine(Path.GetTempPath(), zippedFileName);
             // create zip file
             Program.Log("Creating temporary zip file ");
-            MakeZipFileOutOf(files, ret, initialDir);
+            bool zipped = MakeZipFileOutOf(files, ret, initialDir);
             Program.Log("Temporary zip file created.");
             BroadcastMessage("Done.");
-            // Recorded even when zipping failed, because MakeZipFileOutOf reports I/O and zip
-            // errors through Alert instead of throwing.
+            // Recorded even when zipping failed, so the partial file is removed too. The failure
+            // returns null, because MakeZipFileOutOf has already shown its I/O or zip error.
             temporaryZipFiles.Add(ret);
-            return ret;
+            return zipped ? ret : null;
         }
 
         /// <summary>
@@ -956,6 +957,13 @@ namespace FTPMakerClient
             UploadResult res = UploadResult.OK;
             foreach (string docPath in filesToUpload)
             {
+                // A zip that failed has no path, and its error has been shown.
+                if (docPath == null)
+                {
+                    res = UploadResult.ERRORS;
+                    break;
+                }
+
                 // A skipped file leaves res unchanged, so a drop where every file is over the
                 // limit ends with "Done".
                 if (SizeLimit(docPath))
@@ -1012,7 +1020,8 @@ namespace FTPMakerClient
         /// <param name="zipFileFullName">Full qualified path names of the resulting zip file.</param>
         /// <param name="initialDir">Absolute directory to be compressed: needed to restore the
         /// full hierarchy of the original files, including other possible directories.</param>
-        private void MakeZipFileOutOf(string[] files, string zipFileFullName, string initialDir)
+        /// <returns>false when an I/O or zip error stopped the zip and was shown.</returns>
+        private bool MakeZipFileOutOf(string[] files, string zipFileFullName, string initialDir)
         {
             // One 4 KB copy buffer, reused for every entry.
             byte[] buffer = new byte[4096];
@@ -1074,6 +1083,7 @@ namespace FTPMakerClient
                     zOut.Finish();
                     zOut.Close();
                 }
+                return true;
 		    }
 		    catch (IOException ioEx)
 		    {
@@ -1083,6 +1093,7 @@ namespace FTPMakerClient
             {
                 Alert(zEx);
             }
+            return false;
         }
         #endregion
 

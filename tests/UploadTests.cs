@@ -77,6 +77,17 @@ namespace FTPMakerClient.Tests
                 Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), name + ".zip")));
                 Assert.Equal(new[] { "Done", "Removing temporary zip files...", "Done." }, ui.Statuses.Skip(ui.Statuses.Count - 3));
             }
+            // A file that can't be read stops its zip: the error is shown and nothing goes up.
+            string held = Work.File(work, name + "/held/c.txt", 300);
+            using (Ui ui = new Ui())
+            using (File.Open(held, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                ui.Drop(Path.Combine(work, name, "held"));
+                Assert.StartsWith("FTP Uploader: Sharing violation", ui.Modals.Messages.Single());
+                Assert.False(File.Exists(server.Uploaded("held.zip")));
+                Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "held.zip")));
+                Assert.Equal(new[] { "Done with errors", "Removing temporary zip files...", "Done." }, ui.Statuses.Skip(ui.Statuses.Count - 3));
+            }
         }
 
         [Fact]
