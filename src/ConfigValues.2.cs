@@ -53,8 +53,8 @@ namespace FTPMakerClient
                 idx = l.IndexOf('=');
                 if (idx != -1)
                 {                    
-                    // cut after 6 to get the prop name exactly
-                    string propertyName = l.Substring(0, 6);
+                    // the prop name is the text before the first '='
+                    string propertyName = l.Substring(0, idx);
                     // Everything after the first '=' is the value, untrimmed. Only the separate
                     // fields are trimmed later, in ReadValues.
                     string propValue = l.Substring(idx + 1);
@@ -164,12 +164,13 @@ namespace FTPMakerClient
                 #endregion
 
                
-                // Numeric text is compared with the value of always_1. Any other text is parsed as
-                // a zipMode name, and an unknown name throws out of ReadValues.
+                // A missing key reads as false. Numeric text is compared with the value of
+                // always_1. Any other text is parsed as a zipMode name, and an unknown name throws
+                // out of ReadValues.
                 String zipValue = (string)(col["compress"]);
                 try
                 {
-                    zipBefore = int.Parse(zipValue) == (int)zipMode.always_1;
+                    zipBefore = zipValue != null && int.Parse(zipValue) == (int)zipMode.always_1;
                 }
                 catch (FormatException)
                 {

@@ -110,7 +110,7 @@ namespace FTPMakerClient.Tests
         public void IniLinesAndFlags()
         {
             ConfigValues values = Read("ftpuploader.ini",
-                "FTP_SERV=first\nno equals sign\nftp_serv=h\nftp_pwd=a=b\ncompress=0\npasmode=true\nshowaddr=1");
+                "FTP_SERV=first\nno equals sign\nx=1\nftp_serv=h\nftp_pwd=a=b\ncompress=0\npasmode=true\nshowaddr=1");
             Assert.Equal("h", values.Server);
             Assert.Equal("a=b", values.Password);
             Assert.False(values.PassiveMode);
@@ -129,6 +129,7 @@ namespace FTPMakerClient.Tests
             Assert.True(Read("ftpuploader.ini", "compress=1").ZipBefore);
             Assert.False(Read("ftpuploader.ini", "compress=0").ZipBefore);
             Assert.True(Read("ftpuploader.ini", "compress=always").ZipBefore);
+            Assert.False(Read("ftpuploader.ini", "ftp_serv=h").ZipBefore);
             Assert.Throws<ArgumentException>(() => Read("ftpuploader.ini", "compress=sometimes"));
         }
 
