@@ -33,8 +33,8 @@ namespace FTPMakerClient {
             sf.Alignment = StringAlignment.Center;
             sf.LineAlignment = StringAlignment.Center;
             Color blue = SystemColors.HotTrack;
-            Pen pen = new Pen(new SolidBrush(blue), 3);
-            Pen penp = new Pen(new SolidBrush(hlBlue), 3);
+            Pen pen = new Pen(blue, 3);
+            Pen penp = new Pen(hlBlue, 3);
             SolidBrush sb = new SolidBrush(blue);
             Font font = new Font("Arial Rounded MT Bold", 30, FontStyle.Regular, GraphicsUnit.Pixel);
 
@@ -56,6 +56,7 @@ namespace FTPMakerClient {
                 LinearGradientBrush lgb = new LinearGradientBrush(rt,
                     hlBlue, bkBlue, LinearGradientMode.ForwardDiagonal);
                 g.FillRectangle(lgb, rt.X + 4, rt.Y, rt.Width - 4, rt.Height - 2);
+                lgb.Dispose();
 
                 g.DrawLine(penp, rt.X + 4, rt.Y, rt.X + 4, rt.Y + rt.Height - 2);
             }
@@ -63,6 +64,8 @@ namespace FTPMakerClient {
             penp.Dispose();
             pen.Dispose();
             sb.Dispose();
+            font.Dispose();
+            sf.Dispose();
             // Reset so later painting on this Graphics is not rotated.
             g.ResetTransform();
         }

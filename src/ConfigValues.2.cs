@@ -267,6 +267,7 @@ namespace FTPMakerClient
                     col.Add(nodeName, nodeValue);
                 }
             }
+            r.Close();
             return col;
         }
 

@@ -24,6 +24,8 @@ namespace FTPMakerClient
             // Information-level events and above reach the file, and Log writes at that level.
             listener.Filter = new EventTypeFilter(SourceLevels.Information);
             Trace.Listeners.Add(listener);
+            // Each line reaches the file at once, so none is lost when the program ends.
+            Trace.AutoFlush = true;
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
