@@ -45,7 +45,6 @@ namespace FTPMakerClient
             // Read from INI file
             StreamReader a = new StreamReader(FTPUPLOADER_INI, true);
             string l;
-            string[] ls;
             int idx;
             // read file
             while ((l = a.ReadLine()) != null)
@@ -61,33 +60,25 @@ namespace FTPMakerClient
 
                     if (propertyName.StartsWith(EXCLUDED_FILES_PREFIX, StringComparison.OrdinalIgnoreCase))
                     {
-                        ls = l.Split('=');
-                        ls[0] = ls[0].ToLower();
-                        col[ls[0]] = propValue;
+                        col[propertyName.ToLower()] = propValue;
                         continue;
                     }
 
                     if (propertyName.StartsWith(EXCLUDED_FOLDERS_PREFIX, StringComparison.OrdinalIgnoreCase))
                     {
-                        ls = l.Split('=');
-                        ls[0] = ls[0].ToLower();
-                        col[ls[0]] = propValue;
+                        col[propertyName.ToLower()] = propValue;
                         continue;
                     }
 
                     if (propertyName.StartsWith(DELETE_AFTER_PREFIX, StringComparison.OrdinalIgnoreCase))
                     {
-                        ls = l.Split('=');
-                        ls[0] = ls[0].ToLower();
-                        col[ls[0]] = propValue;
+                        col[propertyName.ToLower()] = propValue;
                         continue;
                     }
 
-                    ls = l.Split('=');
-                    ls[0] = ls[0].ToLower();
                     // The key is the text before the first '=', lower-cased, so "FTP_SERV=host" is
                     // stored under "ftp_serv". A repeated key keeps its last value.
-                    col[ls[0]] = propValue;
+                    col[propertyName.ToLower()] = propValue;
                 }
             }
             a.Close();
@@ -137,26 +128,25 @@ namespace FTPMakerClient
                 #region ftp access parameters
 
                 // A missing key leaves the field null. A present value is trimmed.
-                user = (string)col["ftp_user"];
+                user = col["ftp_user"];
                 if (user != null)
                 {
                     user = user.Trim();
                 }
 
-                password = (string)col["ftp_pwd"];
+                password = col["ftp_pwd"];
                 if (password != null)
                 {
                     password = password.Trim();
                 }
 
-                server
-                    = (string)col["ftp_serv"];
+                server = col["ftp_serv"];
                 if (server != null)
                 {
                     server = server.Trim();
                 }
 
-                directory = (string)col["ftp_dir"];
+                directory = col["ftp_dir"];
                 if (directory != null)
                 {
                     directory = directory.Trim();
@@ -167,7 +157,7 @@ namespace FTPMakerClient
                 // A missing key reads as false. Numeric text is compared with the value of
                 // always_1. Any other text is parsed as a zipMode name, and an unknown name throws
                 // out of ReadValues.
-                String zipValue = (string)(col["compress"]);
+                String zipValue = col["compress"];
                 try
                 {
                     zipBefore = zipValue != null && int.Parse(zipValue) == (int)zipMode.always_1;
@@ -180,19 +170,19 @@ namespace FTPMakerClient
 
                 // True only for the exact text "1". "true", " 1" or a missing key all read as
                 // false.
-                passiveMode = (string)(col["pasmode"]) == "1";
-                showAddress = (string)(col["showaddr"]) == "1";
-                customPrefix = (string)col["prefix"];
+                passiveMode = col["pasmode"] == "1";
+                showAddress = col["showaddr"] == "1";
+                customPrefix = col["prefix"];
                 registered = ((string)(col["registr"]) == "1");
-                deleteAfter = (string)(col["delafter"]) == "1";
+                deleteAfter = col["delafter"] == "1";
 
                 // invariant culture
                 invariantCulture = System.Globalization.CultureInfo.InvariantCulture;
 
                 // For example, excl_files_0 = "*.tmp;*.bak" gives two entries.
-                excludedFiles = ReadExcludedValues(col, "excl_files_");
-                excludedFolders = ReadExcludedValues(col, "excl_folder_");
-                deleteAfterFiles = ReadExcludedValues(col, "delete_after_");
+                excludedFiles = ReadExcludedValues(col, EXCLUDED_FILES_PREFIX);
+                excludedFolders = ReadExcludedValues(col, EXCLUDED_FOLDERS_PREFIX);
+                deleteAfterFiles = ReadExcludedValues(col, DELETE_AFTER_PREFIX);
             }
             return result;
         }
@@ -211,7 +201,7 @@ namespace FTPMakerClient
             while (true)
             {
                 String excludedFilesKey = propertyPrefix + occurency.ToString();
-                string excludedStuff = (string)col[excludedFilesKey];
+                string excludedStuff = col[excludedFilesKey];
                 if (excludedStuff == null)
                 {
                     break;
@@ -241,7 +231,6 @@ namespace FTPMakerClient
         {
             // The name comes from a "key" element. The value comes from the next node carrying a
             // "value" attribute, never from the key element itself.
-            System.Text.Encoding utfEncoding = System.Text.Encoding.UTF8;
             XmlTextReader r = new XmlTextReader(configXML);
             // Keeps external DTDs and entities from being fetched while reading.
             r.XmlResolver = null;
@@ -350,7 +339,7 @@ namespace FTPMakerClient
                 "Server=" + server + "\n" +
                 "Directory=" + directory + "\n" +
                 "ZipBefore=" + zipBefore + " " + (zipBefore ? 1 : 0) + " \n" +
-                "CustomPrefix=" + (string)CustomPrefix + "\n" +
+                "CustomPrefix=" + CustomPrefix + "\n" +
                 "PassiveMode=" + passiveMode + "\n" +
                 "ShowAddress=" + showAddress + "\n" +
                 "Registered=" + registered + "\n" +
