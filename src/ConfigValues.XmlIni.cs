@@ -35,7 +35,7 @@ namespace FTPMakerClient
         /// Builds the same key collection that ReadFromXml builds. Returns an empty collection when
         /// the INI file is missing. Lines without '=' are skipped.
         /// </summary>
-        private NameValueCollection IniToXml()
+        private NameValueCollection ReadFromIni()
         {
             NameValueCollection col = new NameValueCollection();
             if (!File.Exists(FTPUPLOADER_INI))
@@ -43,11 +43,11 @@ namespace FTPMakerClient
                 return col;
             }
             // Read from INI file
-            StreamReader a = new StreamReader(FTPUPLOADER_INI, true);
+            StreamReader reader = new StreamReader(FTPUPLOADER_INI, true);
             string l;
             int idx;
             // read file
-            while ((l = a.ReadLine()) != null)
+            while ((l = reader.ReadLine()) != null)
             {
                 idx = l.IndexOf('=');
                 if (idx != -1)
@@ -81,7 +81,7 @@ namespace FTPMakerClient
                     col[propertyName.ToLower()] = propValue;
                 }
             }
-            a.Close();
+            reader.Close();
             return col;
         }
 
@@ -110,7 +110,7 @@ namespace FTPMakerClient
             }
             else
             {
-                col = IniToXml();
+                col = ReadFromIni();
                 if (col != null && col.Count > 0)
                 {
                     result = true;
