@@ -448,7 +448,7 @@ namespace FTPMakerClient
             {
                 // Both callers pass a non-empty array: the drop handler checks the count, and the
                 // dialog returns at least one name on OK.
-                string firstFile = filesAndDirs.GetValue(0).ToString();
+                string firstFile = filesAndDirs[0];
                 string initialDir = Path.GetDirectoryName(firstFile);
 
                 List<string> filesToUpload = PrepareForUploading(filesAndDirs, initialDir);
@@ -511,7 +511,7 @@ namespace FTPMakerClient
                 // same.
                 res = UploadResult.ERRORS;
                 Program.Log(">>> Exception " + ftpEx.Message);
-                Alert((Exception)ftpEx);
+                Alert(ftpEx);
             }
             catch (Exception ex)
             {
@@ -865,14 +865,14 @@ namespace FTPMakerClient
         /// <summary>
         /// Retrieve the list of the files under a given Directory 
         /// </summary>
-        private string[] ExtractFilesFromDir(DirectoryInfo fi)
+        private string[] ExtractFilesFromDir(DirectoryInfo dir)
         {
             // Stays null when DirectoryElements throws FtpLibException. Other exceptions propagate
             // to the caller.
             string[] sa = null;
             try
             {
-                DirectoryElements de = new DirectoryElements(fi);
+                DirectoryElements de = new DirectoryElements(dir);
 
                 List<FileInfo> fil = de.Files;
                 sa = new string[de.NrOfFiles];
@@ -953,9 +953,8 @@ namespace FTPMakerClient
             // Files over the unregistered limit are skipped with a warning and do not stop the
             // loop. The first ERRORS or ABORTED stops the remaining files. The connection is
             // closed once, after the loop.
-            string[] filesToUpload = files;
             UploadResult res = UploadResult.OK;
-            foreach (string docPath in filesToUpload)
+            foreach (string docPath in files)
             {
                 // A zip that failed has no path, and its error has been shown.
                 if (docPath == null)
@@ -1197,8 +1196,8 @@ namespace FTPMakerClient
                 int nrFiles = arFiles.Length;
                 if (nrFiles > 0)
                 {
-                    // FileDrop data is a string array. The count check guards the GetValue(0) in
-                    // UploadFilesAndDirs.
+                    // FileDrop data is a string array. The count check guards the read of the first
+                    // item in UploadFilesAndDirs.
                     UploadFilesAndDirs(arFiles as string[]);
                 }
             }
