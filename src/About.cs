@@ -28,10 +28,6 @@ namespace FTPMakerClient {
             Graphics g = e.Graphics;
             Color hlBlue = Color.FromArgb(49, 106, 197);
             Color bkBlue = Color.FromArgb(57, 110, 177);
-            RectangleF r = new RectangleF(48, 40, 48, 48);
-            StringFormat sf = new StringFormat();
-            sf.Alignment = StringAlignment.Center;
-            sf.LineAlignment = StringAlignment.Center;
             Color blue = SystemColors.HotTrack;
             Pen pen = new Pen(blue, 3);
             Pen penp = new Pen(hlBlue, 3);
@@ -65,7 +61,6 @@ namespace FTPMakerClient {
             pen.Dispose();
             sb.Dispose();
             font.Dispose();
-            sf.Dispose();
             // Reset so later painting on this Graphics is not rotated.
             g.ResetTransform();
         }
