@@ -42,9 +42,9 @@ namespace FTPMakerClient
 
         }
 
-        public static void Log(String x)
+        public static void Log(String message)
         {
-            Trace.TraceInformation(x);
+            Trace.TraceInformation(message);
         }
         
         public static string LogFile
